@@ -73,7 +73,7 @@ public class MapMakerScript : MonoBehaviour
         if (Input.GetButtonDown("Fire1") && CurrentMapTileToEdit == null)
         {
             Vector3 MousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            RaycastHit2D hit = Physics2D.Raycast(new Vector2(MousePos.x, MousePos.y),-Vector2.up);
+            RaycastHit2D hit = Physics2D.Raycast(new Vector2(MousePos.x, MousePos.y),Vector2.zero);
 
             if(hit.collider != null)
             {
@@ -430,7 +430,7 @@ public class MapMakerScript : MonoBehaviour
             {
                 if (t.gameObject.name == ("0,0,A,000"))
                 {
-                    s = "0,0,A,000";
+                    s = s + "|" + "0,0,A,000";
                 }
                 else
                 {

@@ -15,8 +15,7 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 up => new Vector2(0, 1);
-        public static Vector2 operator -(Vector2 v) => new Vector2(-v.x, -v.y);
+        public static Vector2 zero => new Vector2(0, 0);
         public Vector2 normalized
         {
             get

@@ -38,7 +38,7 @@ public class MapMakerTests
     [Fact]
     public void ClickOnMarkerPlacesBlankPieceAndMarkersOnFreeNeighboursOnly()
     {
-        MapMakerScript script = Start("AddNewTiles", "click 460 300");
+        MapMakerScript script = Start("AddNewTiles", "click 400 480", "click 460 300");
 
         Assert.Equal("0,0,Z,000 new-1,0 new0,1 new0,-1 1,0,A,000 new2,0 new1,1 new1,-1", Names(script));
         GameObject piece = script.TileParent.Cast<Transform>().ElementAt(4).gameObject;
@@ -134,6 +134,9 @@ public class MapMakerTests
 
         Program.Step(script, "LoadStringConfirm");
         Assert.Equal("0,0,Z,000@0:Root 1,0,A,090@-90:Blank", Tiles(script));
+
+        Start("type |0,0,Z,000|2,0,B,000|0,0,A,000|", "LoadStringConfirm", "GenerateString");
+        Assert.Equal("|0,0,Z,000|2,0,B,000|0,0,A,000|", GUIUtility.systemCopyBuffer);
     }
 
     [Fact]
